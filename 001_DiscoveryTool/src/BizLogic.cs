@@ -25,22 +25,22 @@ namespace DiscoveryTool
             switch (risk)
             {
                 case risks.DISCOVERY_VULNERABLE_NOT_PATCHED:
-                    return Properties.Resources.MSG_VULNERABLE;
+                    return Messages.MSG_VULNERABLE;
                 case risks.DISCOVERY_VULNERABLE_PATCHED:
-                    return Properties.Resources.MSG_PATCHED;
+                    return Messages.MSG_PATCHED;
                 case risks.NOTVULNERABLE:
-                    return Properties.Resources.MSG_NOT_VULNERABLE;
+                    return Messages.MSG_NOT_VULNERABLE;
                 case risks.HECI_ERROR:
                 case risks.DISCOVERY_UNKNOWN:
-                    return Properties.Resources.MSG_MAY_BE;
+                    return Messages.MSG_MAY_BE;
                 case risks.NOT_SUPPORTED:
-                    return Properties.Resources.NOT_SUPPORTED_MSG;
+                    return Messages.NOT_SUPPORTED_MSG;
                 case risks.NOT_APPLICABLE:
-                    return Properties.Resources.NOT_APPLICABLE_MSG;
+                    return Messages.NOT_APPLICABLE_MSG;
                 case risks.HECI_NOT_INSTALLED:
-                    return Properties.Resources.MSG_MAY_BE_DRIVER;
+                    return Messages.MSG_MAY_BE_DRIVER;
                 default:
-                    return Properties.Resources.MSG_MAY_BE;
+                    return Messages.MSG_MAY_BE;
             }
         }
 

@@ -21,10 +21,12 @@ namespace DiscoveryTool.CLI
         [Option('p', "filepath", HelpText = "Optional directory where to save the xml output files. Default is current directory.")]
         public string FilePath { get; set; } = @".\";
 
-        [HelpOption]
+        /// <summary>
+        /// Parser.Default prints this same usage, with the errors, for --help and a bad option.
+        /// </summary>
         public string GetUsage()
         {
-            return HelpText.AutoBuild(this, (HelpText current) => HelpText.DefaultParsingErrorsHandler(this, current));
+            return HelpText.AutoBuild(new Parser(settings => settings.HelpWriter = null).ParseArguments<Options>(new[] { "--help" }));
         }
     }
 }

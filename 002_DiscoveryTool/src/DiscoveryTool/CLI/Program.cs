@@ -5,7 +5,7 @@ using Intel.Cyrator.Security.Authenticode;
 using System;
 using System.IO;
 using System.Reflection;
-using VproData;
+using static DiscoveryTool.VproData;
 
 namespace DiscoveryTool.CLI
 {
@@ -20,7 +20,7 @@ namespace DiscoveryTool.CLI
         static void Main(string[] args)
         {
             var options = new Options();
-            if (!(Parser.Default.ParseArguments(args, options)))
+            if (Parser.Default.ParseArguments<Options>(args).WithParsed(parsed => options = parsed).Tag != ParserResultType.Parsed)
             {
                 options.GetUsage();
                 Environment.Exit(DetectionErrorExitCode);
@@ -173,18 +173,18 @@ namespace DiscoveryTool.CLI
                 // Unknown values and the affected or not affected verdicts print no explanation;
                 // the verdict line above is enough.
                 default:
-                case BizLogic.risks.NOT_AFFECTED:
-                case BizLogic.risks.AFFECTED:
+                case BizLogic.risks.NOTVULNERABLE:
+                case BizLogic.risks.DISCOVERY_VULNERABLE_NOT_PATCHED:
                     break;
                 case BizLogic.risks.NOT_APPLICABLE:
                     Console.WriteLine("Explanation:");
                     Console.WriteLine("The tool is applicable for Intel(R) Management Engine versions 6.x-10.x only.  Please use the detection tool located at https://downloads.example/download/28632 for this platform.");
                     break;
-                case BizLogic.risks.UNSUPPORTED:
+                case BizLogic.risks.NOT_SUPPORTED:
                     Console.WriteLine("Explanation:");
                     Console.WriteLine("Firmware versions of Intel(R) ME 3.x thru 5.x, Intel(R) TXE 1.x thru 2.x and Intel(R) Server Platform Services 1.x thru 2.x are no longer supported, thus were not assessed for the vulnerabilities/CVEs listed in these Security Advisories. There is no new release planned for these versions.");
                     break;
-                case BizLogic.risks.UNDETERMINED:
+                case BizLogic.risks.DISCOVERY_UNKNOWN:
                     Console.WriteLine("Explanation:");
                     Console.WriteLine(String.Format("The detected version of the {0} firmware is considered vulnerable for INTEL-SA-00086.\r\nContact your system manufacturer for support and remediation of this system.", DiscoveryTool.DataAccess.MeDriverData.getFamilyName(MeDriver.FwPlatformType)));
                     break;
