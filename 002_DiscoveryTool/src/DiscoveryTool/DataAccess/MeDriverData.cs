@@ -32,7 +32,7 @@ namespace DiscoveryTool.DataAccess
 
         public MeDriverData()
         {
-            int engine, fwuType, read;
+            int engine = 0, fwuType = 0, read;
             var versions = new ushort[8];
             try
             {
@@ -43,11 +43,10 @@ namespace DiscoveryTool.DataAccess
             }
             catch (DllNotFoundException)
             {
-                errorCode = 10; // 10 = could not determine Model
-                return;
+                read = -1;
             }
 
-            if (read < 0) // the driver does not answer
+            if (read < 0) // no library, or the driver does not answer
             {
                 errorCode = 10; // 10 = could not determine Model
                 return;
