@@ -26,9 +26,9 @@ namespace DiscoveryTool.CLI
                 Environment.Exit(DetectionErrorExitCode);
             }
 
-            // Any path containing ".\" is treated as the default, so a value such as "logs\.\out"
-            // is also replaced by the current directory.
-            if (options.FilePath.Contains(".\\"))
+            // Only the default ".\" stands for the current directory; any other path, "..\out" or
+            // ".\logs" too, is made full below.
+            if (options.FilePath == @".\")
             {
                 options.FilePath = Directory.GetCurrentDirectory();
             }
@@ -43,7 +43,7 @@ namespace DiscoveryTool.CLI
                 catch (Exception)
                 {
                     Console.WriteLine("Error in filepath parameter.");
-                    options.GetUsage();
+                    Console.WriteLine(options.GetUsage());
                     Environment.Exit(DetectionErrorExitCode);
                 }
             }
