@@ -23,10 +23,9 @@ namespace DiscoveryTool
                 {
                     WriteBaseInfoToRegistry(regKey);
                     WriteHwInfoToRegistry(regKey.CreateSubKey("Hardware Inventory", RegistryKeyPermissionCheck.ReadWriteSubTree));
-                    // FwVersions is dereferenced here, so a null value throws and the outer catch
-                    // skips this key and every key after it.
-                    WriteMeInfoToRegistry(regKey.CreateSubKey("ME Firmware Information", RegistryKeyPermissionCheck.ReadWriteSubTree), VproData.MeDriver.FwVersions.OperationalFwVersion);
-                    WriteMeInfoToRegistry(regKey.CreateSubKey("ME Firmware Recovery Information", RegistryKeyPermissionCheck.ReadWriteSubTree), VproData.MeDriver.FwVersions.RecoveryFwVersion);
+                    // With no FwVersions (the driver failed) both versions are written as "Unknown".
+                    WriteMeInfoToRegistry(regKey.CreateSubKey("ME Firmware Information", RegistryKeyPermissionCheck.ReadWriteSubTree), VproData.MeDriver.FwVersions?.OperationalFwVersion);
+                    WriteMeInfoToRegistry(regKey.CreateSubKey("ME Firmware Recovery Information", RegistryKeyPermissionCheck.ReadWriteSubTree), VproData.MeDriver.FwVersions?.RecoveryFwVersion);
                     WriteStatusToRegistry(regKey.CreateSubKey("System Status", RegistryKeyPermissionCheck.ReadWriteSubTree));
                 }
             }

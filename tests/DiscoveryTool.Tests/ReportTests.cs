@@ -76,7 +76,7 @@ namespace DiscoveryTool.Tests
         }
 
         [Fact]
-        public void RegistryWithoutVersionsKeepsOnlyTheBaseAndHardwareValues()
+        public void RegistryWithoutVersionsStillHoldsTheStatus()
         {
             TestMachine.SetFirmware(10, "NotAvailable", "Unknown", null);
             BizLogic.AssessRisk();
@@ -87,8 +87,8 @@ namespace DiscoveryTool.Tests
             {
                 Assert.Equal(Environment.MachineName, key.GetValue("Computer Name"));
                 Assert.Equal("Board 7", key.OpenSubKey("Hardware Inventory").GetValue("Computer Model"));
-                Assert.Null(key.OpenSubKey("ME Firmware Information").GetValue("ME Version"));
-                Assert.Null(key.OpenSubKey("System Status"));
+                Assert.Equal("Unknown", key.OpenSubKey("ME Firmware Information").GetValue("ME Version"));
+                Assert.Equal(10, key.OpenSubKey("System Status").GetValue("System Risk Value"));
             }
         }
     }
