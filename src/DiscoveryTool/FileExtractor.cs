@@ -34,7 +34,7 @@ namespace DiscoveryTool
             foreach (var file in Is64Bit() ? X64 : X86)
             {
                 var path = Path.Combine(appDirectory, file);
-                if(!Authenticode.AuthernicateDLL(path))
+                if(!Authenticode.AuthenticateDLL(path))
                 {
                     // The message carries only the file name; the caller builds the user-facing
                     // text from it.

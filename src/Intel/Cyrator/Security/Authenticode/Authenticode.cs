@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 namespace Intel.Cyrator.Security.Authenticode
 {
     /// <summary>
-    /// A utility class to attempt Authernication of a DLL.
+    /// A utility class to attempt Authentication of a DLL.
     /// </summary>
     public class Authenticode
     {
@@ -15,7 +15,7 @@ namespace Intel.Cyrator.Security.Authenticode
         /// certificate's hash must match the list below. The trust check runs first, so the hash
         /// check is skipped when it fails.
         /// </summary>
-        public static bool AuthernicateDLL(string dllPath)
+        public static bool AuthenticateDLL(string dllPath)
         {
              return VerifyFileTrust(dllPath) && VerifyFileSignatureRootHash(dllPath, IntelHash);
         }
