@@ -62,13 +62,13 @@ namespace Intel.Cyrator.Security.Authenticode
             public uint DwProvFlags;
             public uint DwUiContext;
 
-            const uint WTD_REVOCATION_CHECK_END_CERT = 0x00000020;
-            const uint WTD_CACHE_ONLY_URL_RETRIEVAL = 0x00001000;
-            const uint WTD_STATEACTION_IGNORE = 0x00000000;
-            const uint WTD_UI_NONE = 2;
-            const uint WTD_UICONTEXT_EXECUTE = 0;
-            const uint WTD_CHOICE_FILE = 1;
-            const uint WTD_REVOKE_NONE = 0;
+            internal const uint WTD_REVOCATION_CHECK_END_CERT = 0x00000020;
+            internal const uint WTD_CACHE_ONLY_URL_RETRIEVAL = 0x00001000;
+            internal const uint WTD_STATEACTION_IGNORE = 0x00000000;
+            internal const uint WTD_UI_NONE = 2;
+            internal const uint WTD_UICONTEXT_EXECUTE = 0;
+            internal const uint WTD_CHOICE_FILE = 1;
+            internal const uint WTD_REVOKE_NONE = 0;
             
             public void Dispose()
             {
@@ -127,12 +127,12 @@ namespace Intel.Cyrator.Security.Authenticode
                 var trustData = new WINTRUST_DATA
                 {
                     CbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA)),
-                    DwProvFlags = 0x00000020 /* WTD_REVOCATION_CHECK_END_CERT */ | 0x00001000 /* WTD_CACHE_ONLY_URL_RETRIEVAL  */,
-                    DwStateAction = 0x00000000 /* WTD_STATEACTION_IGNORE */,
-                    DwUiChoice = 2 /* WTD_UI_NONE */,
-                    DwUiContext = 0 /* WTD_UICONTEXT_EXECUTE */,
-                    DwUnionChoice = 1 /* WTD_CHOICE_FILE */,
-                    FdwRevocationChecks = 0x00000000 /* WTD_REVOKE_NONE */,
+                    DwProvFlags = WINTRUST_DATA.WTD_REVOCATION_CHECK_END_CERT | WINTRUST_DATA.WTD_CACHE_ONLY_URL_RETRIEVAL,
+                    DwStateAction = WINTRUST_DATA.WTD_STATEACTION_IGNORE,
+                    DwUiChoice = WINTRUST_DATA.WTD_UI_NONE,
+                    DwUiContext = WINTRUST_DATA.WTD_UICONTEXT_EXECUTE,
+                    DwUnionChoice = WINTRUST_DATA.WTD_CHOICE_FILE,
+                    FdwRevocationChecks = WINTRUST_DATA.WTD_REVOKE_NONE,
                     HWvtStateData = IntPtr.Zero,
                     PFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO))),
                     PPolicyCallbackData = IntPtr.Zero,
