@@ -69,9 +69,7 @@ namespace DiscoveryTool
             var rules = dSecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
             // Every rule, explicit or inherited, must name the built-in Administrators group; any
             // other identity makes this false. With no rules at all, All returns true.
-            var ret = rules.Cast<AuthorizationRule>().All(rule => ((SecurityIdentifier)rule.IdentityReference).IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid));
-
-            return ret;
+            return rules.Cast<AuthorizationRule>().All(rule => ((SecurityIdentifier)rule.IdentityReference).IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid));
         }
     }
 }

@@ -188,11 +188,9 @@ namespace Intel.Cyrator.Security.Authenticode
             var cert = X509Certificate.CreateFromSignedFile(fileName);            
 
             // Check the certificate hash against the trusted hashes.
-            var goodHashFound = hashes.Select(
+            return hashes.Select(
                     hash => string.Equals(hash, cert.GetCertHashString(), StringComparison.InvariantCultureIgnoreCase)
                 ).Any(valid => valid);
-
-            return goodHashFound;
         }
 
         /// <summary>
