@@ -44,7 +44,7 @@ namespace DiscoveryTool
             {
                 // AppendAllText creates the file if needed. On any failure the line is reported on
                 // the console and then dropped, so logging never stops the tool.
-                System.IO.File.AppendAllText(fileName, message + Environment.NewLine);
+                File.AppendAllText(fileName, message + Environment.NewLine);
             }
             catch (Exception e)
             {

@@ -147,7 +147,7 @@ namespace DiscoveryTool.CLI
             Console.WriteLine("*** Intel(R) ME Information ***");
             // For SPS, operational and recovery versions are shown apart; other engines show the
             // operational version only. Null versions print "Unknown".
-            Console.WriteLine("Engine: " + DiscoveryTool.DataAccess.MeDriverData.getFamilyName(MeDriver.FwPlatformType));
+            Console.WriteLine("Engine: " + MeDriverData.getFamilyName(MeDriver.FwPlatformType));
             //----------------Distinguish between operational/recovery only for SPS
             if (MeDriverData.PlatformType.SPS == MeDriver.FwPlatformType)
             {
@@ -186,7 +186,7 @@ namespace DiscoveryTool.CLI
                     break;
                 case BizLogic.risks.DISCOVERY_UNKNOWN:
                     Console.WriteLine("Explanation:");
-                    Console.WriteLine(String.Format("The detected version of the {0} firmware is considered vulnerable for INTEL-SA-00086.\r\nContact your system manufacturer for support and remediation of this system.", DiscoveryTool.DataAccess.MeDriverData.getFamilyName(MeDriver.FwPlatformType)));
+                    Console.WriteLine(String.Format("The detected version of the {0} firmware is considered vulnerable for INTEL-SA-00086.\r\nContact your system manufacturer for support and remediation of this system.", MeDriverData.getFamilyName(MeDriver.FwPlatformType)));
                     break;
             }
             Console.WriteLine();
