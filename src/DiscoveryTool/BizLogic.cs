@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Management;
 using DiscoveryTool.DataAccess;
 
 namespace DiscoveryTool

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using System.Reflection;
 using DiscoveryTool.DataAccess;

@@ -1,7 +1,5 @@
 using CommandLine;
-using DiscoveryTool.CLI;
 using DiscoveryTool.DataAccess;
-using Intel.Cyrator.Security.Authenticode;
 using System;
 using System.IO;
 using System.Reflection;
