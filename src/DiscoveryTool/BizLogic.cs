@@ -149,19 +149,19 @@ namespace DiscoveryTool
             // Each version overwrites currentRisk, so the last one evaluated decides the result,
             // except that a zero major version never lowers a risk that is already
             // DISCOVERY_UNKNOWN or higher.
-            foreach (var k in ver.GetAllVersions())
+            foreach (var version in ver.GetAllVersions())
             {
                 // Build and Revision are passed in swapped order, so "Rev" shows Version.Build and
                 // "Build" shows Version.Revision.
-                Messages.WriteDebugLine(String.Format("Firmware data: Maj: {0}, Min: {1}, Rev: {2}, Build: {3}", k.Major, k.Minor, k.Build, k.Revision));
+                Messages.WriteDebugLine(String.Format("Firmware data: Maj: {0}, Min: {1}, Rev: {2}, Build: {3}", version.Major, version.Minor, version.Build, version.Revision));
 
                 if (VproData.MeDriver.FwPlatformType == MeDriverData.PlatformType.SPS)
                 {
-                    EvaluateRiskForSpsPlatform(k);
+                    EvaluateRiskForSpsPlatform(version);
                 }
                 else
                 {
-                    EvaluateDefaultPlatform(k);
+                    EvaluateDefaultPlatform(version);
                 }
             }
 
